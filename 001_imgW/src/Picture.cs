@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using System.Drawing;
+using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 
 namespace imgW
@@ -470,14 +471,25 @@ namespace imgW
 						re.Y -= ny + 1;
 					}
 				}
-				g.DrawImage(img, re, sr.X, sr.Y, sr.Width, sr.Height, GraphicsUnit.Pixel);
+				// libgdiplus draws nothing, or the wrong part, into a rectangle of negative size, so
+				// the mirror is a transform and the image goes into the same rectangle made positive.
+				GraphicsState state = g.Save();
+				g.TranslateTransform(re.X, re.Y);
+				g.ScaleTransform(re.Width < 0 ? -1 : 1, re.Height < 0 ? -1 : 1);
+				g.DrawImage(img, new Rectangle(0, 0, Math.Abs(re.Width), Math.Abs(re.Height)), sr.X, sr.Y, sr.Width, sr.Height, GraphicsUnit.Pixel);
+				g.Restore(state);
 			} else {
-				// Gamma 1 draws without attributes; Alpha is not checked here.
-				if (Gamma == 1.0f) {
+				// A flip mirrors the draw about the middle of destRect.
+				GraphicsState state = g.Save();
+				g.TranslateTransform(flipX ? destRect.Left + destRect.Right : 0, flipY ? destRect.Top + destRect.Bottom : 0);
+				g.ScaleTransform(flipX ? -1 : 1, flipY ? -1 : 1);
+				// Gamma and Alpha of 1 draw without attributes.
+				if (Gamma == 1.0f && Alpha == 1.0f) {
 					Zmy.DrawImage(g, destRect, srcRect, (ImageAttributes)null);
 				} else {
 					Zmy.DrawImage(g, destRect, srcRect, iAttribute);
 				}
+				g.Restore(state);
 			}
 
 			foreach (Line l in Lines) {
@@ -528,6 +540,12 @@ namespace imgW
 				return;
 			}
 			picString = d.GetFromDlg();
+			// The new bitmap is shown whole at the same place, as Zoom does for text.
+			Size size = picString.GetImage().Size;
+			Invalidate();
+			destRect = new Rectangle(destRect.X, destRect.Y, size.Width, size.Height);
+			srcRect = new Rectangle(0, 0, size.Width, size.Height);
+			Invalidate();
 		}
 
 		/// <summary>
@@ -552,11 +570,12 @@ namespace imgW
 			ew = (int)(ew / ZoomValue);
 			eh = (int)(eh / ZoomValue);
 			Rectangle sr = new Rectangle(srcRect.X + ex, srcRect.Y + ey, srcRect.Width + ew, srcRect.Height + eh);
+			// Mirrored within the current source, from srcRect.X to srcRect.Right (Y likewise).
 			if (flipX) {
-				sr.X = srcRect.Width - sr.X - sr.Width;
+				sr.X = srcRect.X + srcRect.Right - sr.X - sr.Width;
 			}
 			if (flipY) {
-				sr.Y = srcRect.Height - sr.Y - sr.Height;
+				sr.Y = srcRect.Y + srcRect.Bottom - sr.Y - sr.Height;
 			}
 			srcRect = sr;
 		}

@@ -183,15 +183,17 @@ namespace imgW
 				pic.Border = BorderType.NONE;
 				pic.Lines.Clear();
 				// Preview values are in unflipped coordinates, so they are mirrored within the
-				// current source before being applied.
+				// current source, from srcRect.X to srcRect.Right (Y likewise), before being applied.
 				if (pic.flipX) {
-					newSrcRect.X = pic.srcRect.Width - newSrcRect.X - newSrcRect.Width; 
+					newSrcRect.X = pic.srcRect.X + pic.srcRect.Right - newSrcRect.X - newSrcRect.Width; 
 				}
 				if (pic.flipY) {
-					newSrcRect.Y = pic.srcRect.Height - newSrcRect.Y - newSrcRect.Height; 
+					newSrcRect.Y = pic.srcRect.Y + pic.srcRect.Bottom - newSrcRect.Y - newSrcRect.Height; 
 				}
 				pic.srcRect = newSrcRect;
 				pic.destRect = newDestRect;
+				// The preview is used up, so a later press and release with no move applies nothing.
+				newSrcRect = Rectangle.Empty;
 				pic.Parent.Invalidate();
 				// Update paints at once instead of waiting for the next paint message.
 				pic.Parent.Update();

@@ -124,9 +124,8 @@ namespace zmy
 						// saved beside it, since the index stores only the bare name.
 						string pName = Path.GetFileNameWithoutExtension(zmwFile) + cnt.ToString() + ".zmwpart";
 						string imgDir = Path.GetDirectoryName(zmwFile);
-						if (imgDir != "") { imgDir += "\\"; }
 
-						bit.Save(imgDir + pName, ImageFormat.Jpeg);
+						bit.Save(Path.Combine(imgDir, pName), ImageFormat.Jpeg);
 						sw.WriteLine(r.X + "\t" + r.Y + "\t" + r.Width + "\t" + r.Height + "\t" + pName);
 					}
 
@@ -220,8 +219,7 @@ namespace zmy
 			using (StreamReader fi = new StreamReader(zmwFile))
 			{
 				string head = fi.ReadLine();
-				// Throws if the first line is shorter than five characters.
-				if (head.Substring(0, 3) != "ZMW") { return zmy_err.NOT_ZMYFILE; }
+				if (head == null || head.Length < 5 || head.Substring(0, 3) != "ZMW") { return zmy_err.NOT_ZMYFILE; }
 
 				string imgVer = head.Substring(3, 2);
 				switch (imgVer)
@@ -406,10 +404,12 @@ namespace zmy
 				}
 
 				ZmyPart p = new ZmyPart(x, y, width, height, file);
+				p.im = Image.FromFile(Path.Combine(zmwDir, file));
 
 				images.Add(p);
 			}
 
+			ComposeParts();
 			return zmy_err.SUCCESS;
 		}
 
@@ -439,6 +439,16 @@ namespace zmy
 				images.Add(zPart);
 			}
 
+			ComposeParts();
+			return zmy_err.SUCCESS;
+		}
+
+		/// <summary>
+		/// Gives every piece its position as fractions of the whole picture and replaces piece 0
+		/// by the composite of all pieces; both readers call it after loading the pieces.
+		/// </summary>
+		void ComposeParts()
+		{
 			//Zoom
 			for (int i = 1; i < images.Count; i++)
 			{
@@ -468,8 +478,6 @@ namespace zmy
 			// the swap.
 			images[0].im = CreateImage(images[0].im.Width, images[0].im.Height);
 			oldIm.Dispose();
-
-			return zmy_err.SUCCESS;
 		}
 
 		public void Dispose()
