@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Xunit;
@@ -92,6 +93,30 @@ namespace imgW.Tests
 			pic.MoveEnd(new Point(399, 100));
 			Assert.Equal(400, pic.destRect.Width);
 			Assert.Equal(400, pic.srcRect.Width);
+		}
+
+		[Fact]
+		public void EdgeDragOutwardStopsAtTheImageBorder()
+		{
+			Action<Picture, int, int> drag = (pic, from, to) => {
+				pic.Moving(new Point(from, 100));
+				pic.MoveStart(new Point(from, 100));
+				pic.Moving(new Point(to, 100));
+				pic.MoveEnd(new Point(to, 100));
+			};
+			Picture left = new Picture(form, TestFiles.RedBlue(400, 200));
+			drag(left, 399, 299);
+			drag(left, 0, -50);
+			Assert.Equal(new Rectangle(0, 0, 301, 200), left.srcRect);
+
+			Picture right = new Picture(form, TestFiles.RedBlue(400, 200));
+			drag(right, 0, 100);
+			drag(right, 399, 449);
+			Assert.Equal(new Rectangle(100, 0, 300, 200), right.srcRect);
+			// Flipped, the same drag brings back the source's left part, inside the image.
+			right.FlipX();
+			drag(right, 399, 449);
+			Assert.Equal(new Rectangle(50, 0, 350, 200), right.srcRect);
 		}
 
 		[Fact]

@@ -115,6 +115,7 @@ namespace imgW
 						}
 					}
 				}
+				font.Dispose();
 				return img;
 			}
 		}
@@ -593,6 +594,12 @@ namespace imgW
 		public void Dispose()
 		{
 			Image.Dispose();
+			if (showImage != null) {
+				showImage.Dispose();
+			}
+			if (iAttribute != null) {
+				iAttribute.Dispose();
+			}
 		}
 
 		/// <summary>

@@ -33,11 +33,11 @@ namespace zmy
 		{
 			get
 			{
-				if (images.Count == 0)
+				if (imgFile == null)
 				{
 					throw new Exception("No data");
 				}
-				return images[0].file;
+				return imgFile;
 			}
 			set
 			{
@@ -232,7 +232,7 @@ namespace zmy
 
 		public zmy_err ReadZmy(string zmyFile)
 		{
-			using (FileStream fs = new FileStream(zmyFile, FileMode.Open))
+			using (FileStream fs = new FileStream(zmyFile, FileMode.Open, FileAccess.Read))
 			{
 				return ReadZmy(fs);
 			}
@@ -409,6 +409,7 @@ namespace zmy
 				images.Add(p);
 			}
 
+			if (images.Count == 0) { return zmy_err.NOT_ZMYFILE; }
 			ComposeParts();
 			return zmy_err.SUCCESS;
 		}
@@ -439,6 +440,7 @@ namespace zmy
 				images.Add(zPart);
 			}
 
+			if (images.Count == 0) { return zmy_err.NOT_ZMYFILE; }
 			ComposeParts();
 			return zmy_err.SUCCESS;
 		}
