@@ -111,7 +111,7 @@ namespace imgW
 						format.Trimming = StringTrimming.None;
 						format.FormatFlags = StringFormatFlags.NoWrap;
 						using (Brush br = new SolidBrush(Color.FromArgb(foreAlpha, foreColor))) {
-							gra.DrawString(str, font, br, (RectangleF)new Rectangle(0, 0, img.Width, img.Height), format);
+							gra.DrawString(str, font, br, new Rectangle(0, 0, img.Width, img.Height), format);
 						}
 					}
 				}
@@ -486,7 +486,7 @@ namespace imgW
 				g.ScaleTransform(flipX ? -1 : 1, flipY ? -1 : 1);
 				// Gamma and Alpha of 1 draw without attributes.
 				if (Gamma == 1.0f && Alpha == 1.0f) {
-					Zmy.DrawImage(g, destRect, srcRect, (ImageAttributes)null);
+					Zmy.DrawImage(g, destRect, srcRect, null);
 				} else {
 					Zmy.DrawImage(g, destRect, srcRect, iAttribute);
 				}

@@ -21,7 +21,7 @@ namespace imgW
 		const int _HitRange = 3;
 		public static int HitRange
 		{
-			get { return Trim._HitRange; }
+			get { return _HitRange; }
 		}
 		Picture pic;
 
@@ -68,7 +68,7 @@ namespace imgW
 						ww = (int)(w * pic.ZoomValue + 0.5);
 						// The trimmed part must stay inside the image, narrower than it and wider
 						// than 50 screen pixels; otherwise the last valid preview stays.
-						if (x >= left && w < (pic.Image.Width) && ww > 50) {
+						if (x >= left && w < pic.Image.Width && ww > 50) {
 							newSrcRect = new Rectangle(x, startSrcRect.Y, w, startSrcRect.Height);
 							newDestRect = new Rectangle(wx, startDestRect.Y, ww, startDestRect.Height);
 							// A white line and a black line beside it mark the new edge so it
@@ -87,7 +87,7 @@ namespace imgW
 						h = startSrcRect.Bottom - y;
 						wy = (int)(startDestRect.Y + ((y - startSrcRect.Y) * pic.ZoomValue + 0.5));
 						wh = (int)(h * pic.ZoomValue + 0.5);
-						if (y >= top && h < (pic.Image.Height) && wh > 50) {
+						if (y >= top && h < pic.Image.Height && wh > 50) {
 							newSrcRect = new Rectangle(startSrcRect.X, y, startSrcRect.Width, h);
 							newDestRect = new Rectangle(startDestRect.X, wy, startDestRect.Width, wh);
 							pic.Lines.Clear();
@@ -103,7 +103,7 @@ namespace imgW
 						ww = startSrcRect.Right + (int)((p.X - startPoint.X) / pic.ZoomValue + 0.5);
 						w = ww - startSrcRect.Left;
 						wx = (int)(w * pic.ZoomValue + 0.5);
-						if (ww <= left + pic.Image.Width && w < (pic.Image.Width) && wx > 50) {
+						if (ww <= left + pic.Image.Width && w < pic.Image.Width && wx > 50) {
 							newSrcRect = new Rectangle(startSrcRect.X, startSrcRect.Y, w, startSrcRect.Height);
 							newDestRect = new Rectangle(startDestRect.X, startDestRect.Y, wx, startDestRect.Height);
 							pic.Lines.Clear();
@@ -119,7 +119,7 @@ namespace imgW
 						wh = startSrcRect.Bottom + (int)((p.Y - startPoint.Y) / pic.ZoomValue + 0.5);
 						h = wh - startSrcRect.Top;
 						wh = (int)(h * pic.ZoomValue + 0.5);
-						if (startSrcRect.Y + h <= top + pic.Image.Height && h < (pic.Image.Height) && wh > 50) {
+						if (startSrcRect.Y + h <= top + pic.Image.Height && h < pic.Image.Height && wh > 50) {
 							newSrcRect = new Rectangle(startSrcRect.X, startSrcRect.Y, startSrcRect.Width, h);
 							newDestRect = new Rectangle(startDestRect.X, startDestRect.Y, startDestRect.Width, wh);
 							pic.Lines.Clear();
@@ -138,32 +138,32 @@ namespace imgW
 			} else {
 				// Edges are tested in the order left, top, right, bottom; near a corner the first
 				// match wins.
-				if ((pic.destRect.X - Trim._HitRange) < p.X) {
-					if (p.X < (pic.destRect.X + Trim._HitRange)) {
+				if ((pic.destRect.X - _HitRange) < p.X) {
+					if (p.X < (pic.destRect.X + _HitRange)) {
 						position = TrimPosition.LEFT;
 						pic.Parent.Cursor = Cursors.SizeWE;
 						pic.Border = BorderType.S_LEFT;
 						return false;
 					}
 				}
-				if ((pic.destRect.Y - Trim._HitRange) < p.Y) {
-					if (p.Y < (pic.destRect.Y + Trim._HitRange)) {
+				if ((pic.destRect.Y - _HitRange) < p.Y) {
+					if (p.Y < (pic.destRect.Y + _HitRange)) {
 						position = TrimPosition.TOP;
 						pic.Parent.Cursor = Cursors.SizeNS;
 						pic.Border = BorderType.S_TOP;
 						return false;
 					}
 				}
-				if ((pic.destRect.Right - Trim._HitRange) < p.X) {
-					if (p.X < (pic.destRect.Right + Trim._HitRange)) {
+				if ((pic.destRect.Right - _HitRange) < p.X) {
+					if (p.X < (pic.destRect.Right + _HitRange)) {
 						position = TrimPosition.RIGHT;
 						pic.Parent.Cursor = Cursors.SizeWE;
 						pic.Border = BorderType.S_RIGHT;
 						return false;
 					}
 				}
-				if ((pic.destRect.Bottom - Trim._HitRange) < p.Y) {
-					if (p.Y < (pic.destRect.Bottom + Trim._HitRange)) {
+				if ((pic.destRect.Bottom - _HitRange) < p.Y) {
+					if (p.Y < (pic.destRect.Bottom + _HitRange)) {
 						position = TrimPosition.BOTTOM;
 						pic.Parent.Cursor = Cursors.SizeNS;
 						pic.Border = BorderType.S_BOTTOM;

@@ -105,7 +105,7 @@ namespace zmy
 					{
 						// Scale to fit inside width by height keeping the aspect ratio; e.g.
 						// 2000x1000 into 500x500 gives factor 0.25, so 500x250.
-						double dw = (double)width / (double)r.Width;
+						double dw = (double)width / r.Width;
 						double dh = height / (double)r.Height;
 						double minD = Math.Min(dw, dh);
 
@@ -145,7 +145,7 @@ namespace zmy
 			{
 				// Header is five chars: the format tag and a two-digit version that ReadZmy
 				// dispatches on.
-				bw.Write((("ZMY" + Version).ToCharArray()));
+				bw.Write(("ZMY" + Version).ToCharArray());
 				
 				re.Add(new Rectangle(0, 0, im.Width, im.Height));
 				re.AddRange(rects);
@@ -160,7 +160,7 @@ namespace zmy
 					double zoom = 1.0;
 					if (r.Width > width || r.Height > height)
 					{
-						double dw = (double)width / (double)r.Width;
+						double dw = (double)width / r.Width;
 						double dh = height / (double)r.Height;
 						zoom = Math.Min(dw, dh);
 					}
@@ -263,8 +263,8 @@ namespace zmy
 			if (images.Count == 0) { return null; }
 
 			Rectangle org = images[0].re;
-			double zoomW = (double)width / (double)org.Width;
-			double zoomH = (double)height / (double)org.Height;
+			double zoomW = (double)width / org.Width;
+			double zoomH = (double)height / org.Height;
 			double zoom = Math.Min(zoomW, zoomH);
 
 			return CreateImage(zoom);
@@ -291,8 +291,8 @@ namespace zmy
 
 			Rectangle org = images[0].re;
 
-			double zoomW = (double)width / (double)org.Width;
-			double zoomH = (double)height / (double)org.Height;
+			double zoomW = (double)width / org.Width;
+			double zoomH = (double)height / org.Height;
 			double zoom = Math.Min(zoomW, zoomH);
 
 			DrawImage(g, zoom);
@@ -317,7 +317,7 @@ namespace zmy
 			if (images.Count == 0) { return; }
 
 			// Zoom comes from widths only; the height of srcRect is ignored.
-			double zoom = ((double)destRect.Width / (double)srcRect.Width);
+			double zoom = (double)destRect.Width / srcRect.Width;
 
 			int x = destRect.X - (int)(srcRect.X * zoom);
 			int y = destRect.Y - (int)(srcRect.Y * zoom);
@@ -458,15 +458,15 @@ namespace zmy
 
 				// Detail positions are stored as fractions of the full picture so they scale with
 				// any drawing size.
-				z.posX = (z.re.X == 0) ? (0) : (double)z.re.X / (double)images[0].re.Width;
-				z.posY = (z.re.Y == 0) ? (0) : (double)z.re.Y / (double)images[0].re.Height;
+				z.posX = (z.re.X == 0) ? 0 : (double)z.re.X / images[0].re.Width;
+				z.posY = (z.re.Y == 0) ? 0 : (double)z.re.Y / images[0].re.Height;
 
-				z.posW = (double)z.re.Width / (double)images[0].re.Width;
-				z.posH = (double)z.re.Height / (double)images[0].re.Height;
+				z.posW = (double)z.re.Width / images[0].re.Width;
+				z.posH = (double)z.re.Height / images[0].re.Height;
 
 				// Detail zoom is the whole-picture piece's width divided by this piece's width,
 				// rounded to a whole number.
-				z.zoom = (int)(((double)images[0].im.Width / (double)z.im.Width) + 0.5);
+				z.zoom = (int)((double)images[0].im.Width / z.im.Width + 0.5);
 			}
 			images[0].posX = 0;
 			images[0].posY = 0;
