@@ -32,9 +32,9 @@ namespace imgW
 			if (startPoint == Point.Empty) {
 				return Rectangle.Empty;
 			}
-			Point ne = new Point(point.X - startPoint.X, point.Y - startPoint.Y);
+			Point offset = new Point(point.X - startPoint.X, point.Y - startPoint.Y);
 			Invalidate();
-			newRect = new Rectangle(startRect.X + ne.X, startRect.Y + ne.Y, startRect.Width, startRect.Height);
+			newRect = new Rectangle(startRect.X + offset.X, startRect.Y + offset.Y, startRect.Width, startRect.Height);
 			Invalidate();
 			return newRect;
 		}

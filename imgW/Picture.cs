@@ -370,11 +370,11 @@ namespace imgW
 				Invalidate();
 			}
 			if (picType == PicType.IMG) {
-				int xCenter = (int)((point.X - destRect.Left) * (zoom - 1) + 0.5);
-				int yCenter = (int)((point.Y - destRect.Top) * (zoom - 1) + 0.5);
+				int xShift = (int)((point.X - destRect.Left) * (zoom - 1) + 0.5);
+				int yShift = (int)((point.Y - destRect.Top) * (zoom - 1) + 0.5);
 				//画像移動
 				destRect = new Rectangle(
-					destRect.X - xCenter, destRect.Y - yCenter,
+					destRect.X - xShift, destRect.Y - yShift,
 					(int)(srcRect.Width * ZoomValue + 0.5),
 					(int)(srcRect.Height * ZoomValue + 0.5)
 				);

@@ -53,11 +53,11 @@ namespace imgW
 				return false;
 			}
 			if (triming) {
-				int x, w, wx, ww, y, h, wy, wh;
+				int x, w, wx, ww, right, y, h, wy, wh, bottom;
 				// The image's left and top in the preview's coordinates, where a flipped picture is
 				// mirrored within the current source as TrimEnd applies it.
-				int left = pic.flipX ? startSrcRect.X + startSrcRect.Right - pic.Image.Width : 0;
-				int top = pic.flipY ? startSrcRect.Y + startSrcRect.Bottom - pic.Image.Height : 0;
+				int imageLeft = pic.flipX ? startSrcRect.X + startSrcRect.Right - pic.Image.Width : 0;
+				int imageTop = pic.flipY ? startSrcRect.Y + startSrcRect.Bottom - pic.Image.Height : 0;
 				switch (position) {
 					case TrimPosition.LEFT:
 						// The pointer offset is turned into source pixels with rounding, and the
@@ -68,7 +68,7 @@ namespace imgW
 						ww = (int)(w * pic.ZoomValue + 0.5);
 						// The trimmed part must stay inside the image, narrower than it and wider
 						// than 50 screen pixels; otherwise the last valid preview stays.
-						if (x >= left && w < pic.Image.Width && ww > 50) {
+						if (x >= imageLeft && w < pic.Image.Width && ww > 50) {
 							newSrcRect = new Rectangle(x, startSrcRect.Y, w, startSrcRect.Height);
 							newDestRect = new Rectangle(wx, startDestRect.Y, ww, startDestRect.Height);
 							// A white line and a black line beside it mark the new edge so it
@@ -87,7 +87,7 @@ namespace imgW
 						h = startSrcRect.Bottom - y;
 						wy = (int)(startDestRect.Y + ((y - startSrcRect.Y) * pic.ZoomValue + 0.5));
 						wh = (int)(h * pic.ZoomValue + 0.5);
-						if (y >= top && h < pic.Image.Height && wh > 50) {
+						if (y >= imageTop && h < pic.Image.Height && wh > 50) {
 							newSrcRect = new Rectangle(startSrcRect.X, y, startSrcRect.Width, h);
 							newDestRect = new Rectangle(startDestRect.X, wy, startDestRect.Width, wh);
 							pic.Lines.Clear();
@@ -100,12 +100,12 @@ namespace imgW
 						}
 						break;
 					case TrimPosition.RIGHT:
-						ww = startSrcRect.Right + (int)((p.X - startPoint.X) / pic.ZoomValue + 0.5);
-						w = ww - startSrcRect.Left;
-						wx = (int)(w * pic.ZoomValue + 0.5);
-						if (ww <= left + pic.Image.Width && w < pic.Image.Width && wx > 50) {
+						right = startSrcRect.Right + (int)((p.X - startPoint.X) / pic.ZoomValue + 0.5);
+						w = right - startSrcRect.Left;
+						ww = (int)(w * pic.ZoomValue + 0.5);
+						if (right <= imageLeft + pic.Image.Width && w < pic.Image.Width && ww > 50) {
 							newSrcRect = new Rectangle(startSrcRect.X, startSrcRect.Y, w, startSrcRect.Height);
-							newDestRect = new Rectangle(startDestRect.X, startDestRect.Y, wx, startDestRect.Height);
+							newDestRect = new Rectangle(startDestRect.X, startDestRect.Y, ww, startDestRect.Height);
 							pic.Lines.Clear();
 							pic.Lines.Add(new Line(Pens.White,
 								new Point(newDestRect.Right, newDestRect.Y),
@@ -116,10 +116,10 @@ namespace imgW
 						}
 						break;
 					case TrimPosition.BOTTOM:
-						wh = startSrcRect.Bottom + (int)((p.Y - startPoint.Y) / pic.ZoomValue + 0.5);
-						h = wh - startSrcRect.Top;
+						bottom = startSrcRect.Bottom + (int)((p.Y - startPoint.Y) / pic.ZoomValue + 0.5);
+						h = bottom - startSrcRect.Top;
 						wh = (int)(h * pic.ZoomValue + 0.5);
-						if (startSrcRect.Y + h <= top + pic.Image.Height && h < pic.Image.Height && wh > 50) {
+						if (bottom <= imageTop + pic.Image.Height && h < pic.Image.Height && wh > 50) {
 							newSrcRect = new Rectangle(startSrcRect.X, startSrcRect.Y, startSrcRect.Width, h);
 							newDestRect = new Rectangle(startDestRect.X, startDestRect.Y, startDestRect.Width, wh);
 							pic.Lines.Clear();

@@ -22,9 +22,9 @@ namespace zmy
 
         public double zoom;
 
-        public ZmyPart(int x, int y, int width, int height, string img)
+        public ZmyPart(int x, int y, int width, int height, string fileName)
         {
-            file = img;
+            file = fileName;
             re = new Rectangle(x, y, width, height);
         }
 

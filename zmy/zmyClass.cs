@@ -247,11 +247,11 @@ namespace zmy
 
 			char[] head = new char[5];
 			br.Read(head, 0, 5);
-			string head2 = new string(head);
+			string header = new string(head);
 
-			if (head2.Substring(0, 3) != "ZMY") { return zmy_err.NOT_ZMYFILE; }
+			if (header.Substring(0, 3) != "ZMY") { return zmy_err.NOT_ZMYFILE; }
 
-			switch (head2.Substring(3, 2))
+			switch (header.Substring(3, 2))
 			{
 				case "01": return ReadZmy_01(br);
 			}
@@ -336,15 +336,15 @@ namespace zmy
 			foreach (ZmyPart zPart in images)
 			{
 				Rectangle calc = zPart.CalcRect(rect);
-				Rectangle srcRect2 = new Rectangle(0, 0, zPart.im.Width, zPart.im.Height);
+				Rectangle partSrcRect = new Rectangle(0, 0, zPart.im.Width, zPart.im.Height);
 
 				if (ia == null)
 				{
-					g.DrawImage(zPart.im, calc, srcRect2, GraphicsUnit.Pixel);
+					g.DrawImage(zPart.im, calc, partSrcRect, GraphicsUnit.Pixel);
 				}
 				else
 				{
-					g.DrawImage(zPart.im, calc, srcRect2.X, srcRect2.Y, srcRect2.Width, srcRect2.Height, GraphicsUnit.Pixel, ia);
+					g.DrawImage(zPart.im, calc, partSrcRect.X, partSrcRect.Y, partSrcRect.Width, partSrcRect.Height, GraphicsUnit.Pixel, ia);
 				}
 			}
 
