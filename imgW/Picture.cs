@@ -221,12 +221,9 @@ namespace imgW
 				return _Alpha;
 			}
 			set {
-				float v = value;
-				v = Math.Max(0, v);
-				v = Math.Min(1, v);
-				// The clamped value is stored for text too, but only images receive the color
-				// matrix.
-				_Alpha = v;
+				// The value is clamped to 0..1 and stored for text too, but only images receive the
+				// color matrix.
+				_Alpha = Math.Min(1, Math.Max(0, value));
 				if (picType == PicType.STRING) {
 					return;
 				}
@@ -442,8 +439,8 @@ namespace imgW
 				} else if (picType == PicType.STRING) {
 					img = picString.GetImage();
 				}
-				Rectangle re = new Rectangle(destRect.X, destRect.Y, destRect.Width, destRect.Height);
-				Rectangle sr = new Rectangle(srcRect.X, srcRect.Y, srcRect.Width, srcRect.Height);
+				Rectangle re = destRect;
+				Rectangle sr = srcRect;
 				// A mirrored draw uses a negative width from the right edge; the part past the
 				// client area is cut off and the source is shortened by the same amount divided by
 				// the zoom.
